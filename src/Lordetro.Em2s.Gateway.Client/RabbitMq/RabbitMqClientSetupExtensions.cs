@@ -56,6 +56,8 @@ namespace Lordetro.Em2s.Gateway.Client.RabbitMq
             IConfiguration configuration, 
             RabbitMqHostOptions rabbitMqOptions)
         {
+            ProtoBufSerializationExtensions.RegisterRuntimeTypeModel();
+
             services.AddGatewayOptions(configuration);
 
             services.AddRabbitMqClientServices();
