@@ -1,6 +1,6 @@
 // Stand-in for the EM2S gateway server (the maker's server, which can't be had here). It answers the library's requests
-// over RabbitMQ, as the instance named by Gateway:InstanceKey and at the asynchronous address Gateway:Address, from the
-// data file Gateway:DataFile (settings in appsettings.json).
+// over RabbitMQ, as the instance named by Gateway:InstanceKey and at the asynchronous address Gateway:Address, and over
+// HTTP at Urls, from the data file Gateway:DataFile (settings in appsettings.json).
 using System.IO.Compression;
 using MassTransit;
 using MessagePack;
@@ -71,7 +71,14 @@ public static class GatewayStandIn
             });
         }));
 
-        return builder.Build();
+        var app = builder.Build();
+
+        app.MapPost("api/dataread/read", (HistoryDataReadRequestDto request) => data.Read(request.ConnectorName, request.MeasureRequests));
+        app.MapPost("api/dataread/subscribe", (SubscriberDetailsDto subscriberDetails) => data.Subscribe(subscriberDetails));
+        app.MapPost("api/dataread/configuration", (ConnectorConfigurationRequestDto request) => data.Configuration(request.ConnectorId));
+        app.MapGet("api/dataread/connectors", () => data.RegisteredConnectors());
+
+        return app;
     }
 
     private static void Bind<T>(IRabbitMqReceiveEndpointConfigurator endpoint, string routingKey) where T : class

@@ -5,12 +5,17 @@ using Lordetro.Em2s.Gateway.Client.RabbitMq;
 
 namespace Lordetro.Em2s.Gateway.Client.Tests;
 
+[CollectionDefinition("Gateway")]
+public class GatewayCollection : ICollectionFixture<GatewayFixture>;
+
 /// <summary>
 /// The gateway stand-in, started as its own process, and a client host set up as a caller does, against the RabbitMQ broker on localhost.
 /// </summary>
 public sealed class GatewayFixture : IAsyncLifetime
 {
     public const string InstanceKey = "gateway-1";
+
+    public const string Url = "http://127.0.0.1:5080/";
 
     private Process gateway = null!;
 

@@ -4,7 +4,8 @@ using Lordetro.Em2s.Gateway.DataRead;
 
 namespace Lordetro.Em2s.Gateway.Client.Tests;
 
-public class RabbitMqJobsTests(GatewayFixture fixture) : IClassFixture<GatewayFixture>
+[Collection("Gateway")]
+public class RabbitMqJobsTests(GatewayFixture fixture)
 {
     private static readonly DateTime Hour1 = new(2026, 1, 1, 1, 0, 0, DateTimeKind.Utc);
 
