@@ -49,9 +49,12 @@ public static class GatewayStandIn
                 Bind<AsynchronousHistoryDataReadRequestDto>(e, address);
                 Bind<AsynchronousConnectorConfigurationRequestDto>(e, address);
 
-                e.Handler<HistoryDataReadRequestDto>(ctx => IsCompressionAccepted(ctx)
-                    ? Respond(ctx, data.Read(ctx.Message.ConnectorName, ctx.Message.MeasureRequests))
-                    : Respond(ctx, new DataReadResponseProtoBufEnvelope(ProtoSerialize(data.Read(ctx.Message.ConnectorName, ctx.Message.MeasureRequests)))));
+                e.Handler<HistoryDataReadRequestDto>(ctx =>
+                {
+                    var response = data.Read(ctx.Message.ConnectorName, ctx.Message.MeasureRequests);
+
+                    return IsCompressionAccepted(ctx) ? Respond(ctx, response) : Respond(ctx, new DataReadResponseProtoBufEnvelope(ProtoSerialize(response)));
+                });
                 e.Handler<SubscriberDetailsDto>(ctx => Respond(ctx, data.Subscribe(ctx.Message)));
                 e.Handler<ConnectorConfigurationRequestDto>(ctx => Respond(ctx, data.Configuration(ctx.Message.ConnectorId)));
                 e.Handler<ConnectorConfigurationInfoRequestDto>(ctx => Respond(ctx, data.ConfigurationInfo(ctx.Message.ConnectorId)));
