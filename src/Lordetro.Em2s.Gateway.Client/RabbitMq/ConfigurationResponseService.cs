@@ -20,7 +20,7 @@ public sealed class ConfigurationResponseService : IConfigurationResponseService
             SingleWriter = false
         };
 
-        channel = System.Threading.Channels.Channel.CreateBounded<ConfigurationResponseMessage>(channelOptions);
+        channel = Channel.CreateBounded<ConfigurationResponseMessage>(channelOptions);
     }
 
     /// <inheritdoc />

@@ -17,7 +17,7 @@ namespace Lordetro.Em2s.Gateway.Client.RabbitMq
 
         public Task<PublishDataReadRequestResponse> PublishDataReadRequestAsync(PublishDataReadRequest request, CancellationToken cancellationToken)
         {
-            ArgumentNullException.ThrowIfNull(request, nameof(request));
+            ArgumentNullException.ThrowIfNull(request);
 
             return PublishDataReadRequestInternalAsync(request, cancellationToken);
         }
