@@ -44,7 +44,7 @@ public class ConfigurationPublisherService : IConfigurationPublisherService
         var requestId = NewId.NextGuid();
 
         // Publish the message to queue
-        await this.publishEndpoint.Publish(configurationRequestRouteEnvelope, elt => elt.RequestId = requestId, cancellationToken);
+        await this.publishEndpoint.Publish(configurationRequestRouteEnvelope, context => context.RequestId = requestId, cancellationToken);
 
         return new PublishConfigurationRequestResponse(requestId);
     }

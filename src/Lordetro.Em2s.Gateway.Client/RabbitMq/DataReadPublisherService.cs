@@ -27,11 +27,11 @@ namespace Lordetro.Em2s.Gateway.Client.RabbitMq
             this.logger.LogDebug("Publishing DataReadRequest. ConnectorName: {ConnectorName} SourceAddress: {SourceAddress} DestinationAddress: {DestinationAddress}",
                 request.ConnectorName, request.SourceAddress, request.DestinationAddress);
 
-            var id = NewId.NextSequentialGuid();
+            var correlationId = NewId.NextSequentialGuid();
 
             var attributes = new HistoryDataReadAttributes();
 
-            attributes.Set(AsynchronousHistoryDataReadRequestExtensions.CorrelationIdKey, id);
+            attributes.Set(AsynchronousHistoryDataReadRequestExtensions.CorrelationIdKey, correlationId);
             attributes.Set(AsynchronousHistoryDataReadRequestExtensions.SourceAddressKey, request.SourceAddress);
             attributes.Set(AsynchronousHistoryDataReadRequestExtensions.DestinationAddressKey, request.DestinationAddress);
 
@@ -39,7 +39,7 @@ namespace Lordetro.Em2s.Gateway.Client.RabbitMq
 
             var requestId = NewId.NextGuid();
 
-            await this.publishEndpoint.Publish(message, elt => elt.RequestId = requestId, cancellationToken);
+            await this.publishEndpoint.Publish(message, context => context.RequestId = requestId, cancellationToken);
 
             return new PublishDataReadRequestResponse(requestId);
         }
