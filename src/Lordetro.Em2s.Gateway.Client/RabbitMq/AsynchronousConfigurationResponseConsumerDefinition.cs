@@ -41,7 +41,7 @@ public class AsynchronousConfigurationResponseConsumerDefinition : ConsumerDefin
             return;
         }
 
-        rabbitMqEndpointConfigurator.SetQueueArgument("declare", "lazy");
+        rabbitMqEndpointConfigurator.SetQueueArgument("x-queue-mode", "lazy");
         rabbitMqEndpointConfigurator.Bind<AsynchronousConnectorConfigurationResponseEnvelope>(e =>
         {
             e.RoutingKey = options.Value.Identifier;

@@ -41,7 +41,7 @@ public class AsynchronousDataReadResponseConsumerDefinition : ConsumerDefinition
             return;
         }
 
-        rabbitMqEndpointConfigurator.SetQueueArgument("declare", "lazy");
+        rabbitMqEndpointConfigurator.SetQueueArgument("x-queue-mode", "lazy");
         rabbitMqEndpointConfigurator.Bind<AsynchronousDataReadResponseProtoBufEnvelope>(e =>
         {
             e.RoutingKey = options.Value.Identifier;
